@@ -1,0 +1,51 @@
+using System;
+using System.Windows;
+using System.Windows.Forms;
+using Microsoft.Win32;
+
+namespace VelvoVo
+{
+    /// <summary>
+    /// Installer.xaml 的互動邏輯
+    /// </summary>
+    public partial class Installer : Window
+    {
+        public Installer()
+        {
+            InitializeComponent();
+            Title = (string)this.FindResource("ML_Title");
+            DisplayChangeUpdateUISize();
+            SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
+        }
+
+        private void DisplayChangeUpdateUISize()
+        {
+            InstallViewBox.Width = App.InstallWindowViewSize.Width * App.dScaling;
+            InstallViewBox.Height = App.InstallWindowViewSize.Height * App.dScaling;
+
+            Left = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / App.dDPI) - InstallViewBox.Width;
+            Top = (System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Height / App.dDPI) - InstallViewBox.Height;
+        }
+
+        private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
+        {
+            DisplayChangeUpdateUISize();
+        }
+
+        private void Button_Install_Click(object sender, RoutedEventArgs e)
+        {
+            Button_Install.Content = (string)this.FindResource("ML_Waiting");
+            Button_Install.IsEnabled = false;
+            
+            if (App._DVDRegisterObj.InstallGoogleChrome())
+            {
+                App.bInstallChrome = true;
+            }
+            else
+            {
+                App.bInstallChrome = false;
+            }
+            Close();
+        }
+    }
+}

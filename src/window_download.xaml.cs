@@ -1,0 +1,39 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using System.Windows.Interop;
+using System.Management;
+using Microsoft.Win32;
+using System.ComponentModel;
+using msi.Toast.Client;
+using System.Net.NetworkInformation;
+using System.Linq.Expressions;
+namespace VelvoVo
+{
+    /// <summary>
+    /// Window_Download.xaml 的互動邏輯
+    /// </summary>
+    public partial class Window_Download : Window
+    {
+        /// <summary>
+        /// Closing before the bar reaches 100 cancels the pending download and ends the whole
+        /// process, not just this window. A finished download lets the window close normally.
+        /// </summary>
+        private void Window4_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            if (_progressbar.Value != 100)
+            {
+                App._WebClient.CancelAsync();
+                Environment.Exit(0);
+            }
+        }
+        public Window_Download()
+        {
+            InitializeComponent();
+            // The handler is attached after InitializeComponent so the named progress bar already
+            // exists when Closing fires.
+            Closing += new System.ComponentModel.CancelEventHandler(Window4_Closing);
+        }
+    }
+}
