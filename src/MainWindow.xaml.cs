@@ -182,7 +182,7 @@ namespace VelvoVo
                         this.Visibility = Visibility.Visible;
                         return;
                     }
-                    else if (iShow == DVDRegister.DVDRegisterObj.ShowType.NotShow)
+                    else if (iShow == DVDRegister.DVDRegisterObj.ShowType.Hide)
                     {
                         this.Visibility = Visibility.Hidden;
                         return;
