@@ -173,9 +173,7 @@ namespace VelvoVo
                 {
                     try
                     {
-                        // Index {1} with one argument makes string.Format throw FormatException,
-                        // so this branch always falls to the 1033 fallback.
-                        resourceDictionary.Source = new Uri(string.Format(@"Resources/Langs/{1}.xaml", usSystemDefaultLangID), UriKind.RelativeOrAbsolute);
+                        resourceDictionary.Source = new Uri(string.Format(@"Resources/Langs/{0}.xaml", usSystemDefaultLangID), UriKind.RelativeOrAbsolute);
                     }
                     catch (Exception ex)
                     {
@@ -231,8 +229,8 @@ namespace VelvoVo
 
             /* No Language Resource, Charge system default language */
             {
-                // The same lookup as above, with the index corrected. A total failure here is
-                // ignored rather than ending startup.
+                // The same lookup as above. A total failure here is ignored rather than ending
+                // startup.
                 ResourceDictionary resourceDictionary_Language = new ResourceDictionary();
                 if (File.Exists(string.Format(@"{0}\Resources\Langs\{1}.xaml", sAppStartupPath, usSystemDefaultLangID)))
                 {
