@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
+using System.Windows.Interop;
 using System.Windows.Media.Imaging;
 using System.IO;
 using Microsoft.Win32;
@@ -211,6 +212,24 @@ namespace VelvoVo
             {
                 this.Hide();
             }
+        }
+
+        // Listen for WM_SHOWAPP, which a second launch broadcasts to ask this instance to show itself
+        private void Window_SourceInitialized(object sender, EventArgs e)
+        {
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
+        }
+
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == App.WM_SHOWAPP)
+            {
+                this.Show();
+                this.WindowState = WindowState.Normal;
+                this.Activate();
+                handled = true;
+            }
+            return IntPtr.Zero;
         }
 
         // Convert the URI to the bitmap
