@@ -115,11 +115,15 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
         k = kind(line, end, section, key, &in, &vb, &ve);
         /* A new key goes at the end of its section, before the next header. */
         if (k == 1 && was_in && !done)
-            done = fprintf(f, "%s=%s\n", key, val) > 0;
+        {
+            fprintf(f, "%s=%s\n", key, val);
+            done = 1;
+        }
         seen |= k == 1 && in;
         if (k == 2 && !done)
         {
-            done = fprintf(f, "%s=%s\n", key, val) > 0;
+            fprintf(f, "%s=%s\n", key, val);
+            done = 1;
             continue;
         }
         fwrite(line, 1, end - line, f);

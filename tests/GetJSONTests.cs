@@ -15,7 +15,8 @@ namespace VelvoVo.Tests
             "{\"banner\":\"https://banners.example/b.bmp\",\"edate\":\"2099-02-01 00:00:00\"}]";
 
         // GetJSON's constructor requests the fixed promotion address at once, so the object is
-        // made without it and pointed at the loopback server before refresh() runs.
+        // made without running it and pointed at the loopback server before refresh() runs. It
+        // starts with a stale banner, which refresh() must drop.
         private static GetJSON PointedAt(string url)
         {
             var json = (GetJSON)RuntimeHelpers.GetUninitializedObject(typeof(GetJSON));
@@ -24,14 +25,15 @@ namespace VelvoVo.Tests
             return json;
         }
 
-        private static async Task<string> Refresh(string answer, List<image_info> got = null)
+        // Runs refresh() against a loopback server that gives answer; returns the request it got
+        // and the banners that refresh() read.
+        private static async Task<(string request, List<image_info> banners)> Refresh(string answer)
         {
             using var server = new LoopbackServer();
             Task<string> answered = server.Answer(answer);
             GetJSON json = PointedAt(server.Prefix + "api/promotion?");
             await Task.Run(json.refresh);
-            got?.AddRange(json.image_infos);
-            return await answered;
+            return (await answered, json.image_infos);
         }
 
         [Fact]
@@ -39,25 +41,23 @@ namespace VelvoVo.Tests
         {
             // On Linux the path as written is a file of that name in the current folder.
             File.WriteAllText("C:\\PELRAVEL\\VelvoVo\\VelvoVo.cfg", "[Register]\nCountry=TW\n");
-            var got = new List<image_info>();
+            var (request, banners) = await Refresh(TwoBanners);
 
-            Assert.Equal("POST /api/promotion?product_line=mb&country=TW", await Refresh(TwoBanners, got));
-            Assert.Equal(new[] { "https://banners.example/a.bmp", "https://banners.example/b.bmp" }, got.Select(i => i.banner));
-            Assert.Equal("2099-02-01 00:00:00", got[1].edate);
+            Assert.Equal("POST /api/promotion?product_line=mb&country=TW", request);
+            Assert.Equal(new[] { "https://banners.example/a.bmp", "https://banners.example/b.bmp" }, banners.Select(i => i.banner));
+            Assert.Equal("2099-02-01 00:00:00", banners[1].edate);
         }
 
         [Fact]
         public async Task RefreshWithoutCountryPostsOnlyTheProductLine()
         {
-            Assert.Equal("POST /api/promotion?product_line=mb", await Refresh("[]"));
+            Assert.Equal("POST /api/promotion?product_line=mb", (await Refresh("[]")).request);
         }
 
         [Fact]
         public async Task AnswerThatIsNotJsonLeavesNoBanners()
         {
-            var got = new List<image_info>();
-            await Refresh("<html>busy</html>", got);
-            Assert.Empty(got);
+            Assert.Empty((await Refresh("<html>busy</html>")).banners);
         }
 
         [Fact]
