@@ -30,6 +30,13 @@ static char *load(const char *path)
     return text;
 }
 
+/* Where the line at line ends: its newline, or the end of the text. */
+static char *line_end(char *line)
+{
+    char *end = strchr(line, '\n');
+    return end ? end : line + strlen(line);
+}
+
 static void trim(const char **b, const char **e)
 {
     while (*b < *e && isspace((unsigned char)**b))
@@ -81,9 +88,7 @@ int GetPrivateProfileString(const char *section, const char *key, const char *de
     int in = 0, n;
     for (; *line; line = *end ? end + 1 : end)
     {
-        end = strchr(line, '\n');
-        if (!end)
-            end = line + strlen(line);
+        end = line_end(line);
         if (kind(line, end, section, key, &in, &vb, &ve) == 2)
             break;
     }
@@ -109,22 +114,17 @@ long WritePrivateProfileString(const char *section, const char *key, const char 
     for (; *line; line = *end ? end + 1 : end)
     {
         int was_in = in, k;
-        end = strchr(line, '\n');
-        if (!end)
-            end = line + strlen(line);
+        end = line_end(line);
         k = kind(line, end, section, key, &in, &vb, &ve);
-        /* A new key goes at the end of its section, before the next header. */
-        if (k == 1 && was_in && !done)
-        {
-            fprintf(f, "%s=%s\n", key, val);
-            done = 1;
-        }
         seen |= k == 1 && in;
-        if (k == 2 && !done)
+        /* The key's line is replaced; a new key goes at the end of its section, before the next
+         * header. */
+        if (!done && (k == 2 || (k == 1 && was_in)))
         {
             fprintf(f, "%s=%s\n", key, val);
             done = 1;
-            continue;
+            if (k == 2)
+                continue;
         }
         fwrite(line, 1, end - line, f);
         fputc('\n', f);
