@@ -304,9 +304,9 @@ namespace VelvoVo
                 {
                     bSupported = true;
                 }
-                // Exclude pattern 'Ms-6xxx' or 'Ms-7xxx'
-                else if (sSystemModel.IndexOf("Ms-6", StringComparison.InvariantCultureIgnoreCase) >= 0 &&
-                    sSystemModel.IndexOf("Ms-7", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                // Exclude pattern 'Ms-6xxx' or 'Ms-7xxx'; sSystemModel holds what follows "MS-"
+                else if (sSystemModel.StartsWith("6", StringComparison.InvariantCultureIgnoreCase) ||
+                    sSystemModel.StartsWith("7", StringComparison.InvariantCultureIgnoreCase))
                 {
                     bSupported = false;
                 }
@@ -567,9 +567,12 @@ namespace VelvoVo
                 foreach (ManagementObject wmiMo in wmiSearcherSystem.Get())
                 {
                     string str1 = (string)wmiMo.Properties["Model"].Value;
-                    // Everything after "MS-" is kept. If the marker is absent, IndexOf gives -1,
-                    // the start becomes 2, and the first two characters are dropped.
-                    sSystemModel = str1.Substring(str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3, str1.Length - (str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3));
+                    // Everything after "MS-" is kept. A model without the marker leaves
+                    // sSystemModel empty.
+                    if (str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                    {
+                        sSystemModel = str1.Substring(str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3, str1.Length - (str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3));
+                    }
                 }
             }
         }
