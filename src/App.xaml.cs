@@ -364,7 +364,7 @@ namespace VelvoVo
                 string str1 = _IniFile.IniReadValue("Boot", "ReminderCount");
                 if (str1 == "" || str1 == "1111111111")
                 {
-                    string str2 = Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MSI\VelvoVo", "LiveUpdateInst", "").ToString();
+                    string str2 = Convert.ToString(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MSI\VelvoVo", "LiveUpdateInst", ""));
                     // With LiveUpdate installed, only a LiveUpdate launch with valid coordinates
                     // resets the counter and continues. Any other launch shows the toast and
                     // exits.
