@@ -290,7 +290,7 @@ namespace VelvoVo
 
             GetSMBIOSData();
             bool bSupported = false;
-            _IniFile = new IniFile(@"C:\MSI\VelvoVo\VelvoVo.cfg");
+            _IniFile = new IniFile(sSystemDrive + @"\MSI\VelvoVo\VelvoVo.cfg");
             // An exact "MSI" vendor is accepted at once. A vendor containing "MICRO" is accepted
             // if the config flag Type8F is "1", or otherwise by the model test below.
             if (sManufacturer.Equals("MSI", StringComparison.InvariantCultureIgnoreCase))
