@@ -423,7 +423,11 @@ namespace VelvoVo
         private void DownloadCompleted(Object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
             App._Window_Download.Close();
-            InstallGoogleChrome();
+            // A failed or cancelled download leaves no installer to run.
+            if (e.Error == null && !e.Cancelled)
+            {
+                InstallGoogleChrome();
+            }
         }
 
         private void InstallGoogleChrome()
