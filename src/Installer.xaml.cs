@@ -16,6 +16,13 @@ namespace VelvoVo
             Title = (string)this.FindResource("ML_Title");
             DisplayChangeUpdateUISize();
             SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
+            Closed += new EventHandler(Installer_Closed);
+        }
+
+        // The static event would otherwise keep the closed window alive and resizing
+        private void Installer_Closed(object sender, EventArgs e)
+        {
+            SystemEvents.DisplaySettingsChanged -= new EventHandler(SystemEvents_DisplaySettingsChanged);
         }
 
         private void DisplayChangeUpdateUISize()
