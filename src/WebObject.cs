@@ -60,6 +60,11 @@ namespace VelvoVo
             }
             catch (System.Net.WebException eWebException)
             {
+                // An error status still comes with a response, which holds the connection until closed.
+                if (eWebException.Response != null)
+                {
+                    eWebException.Response.Close();
+                }
                 switch (eWebException.Status)
                 {
                     case WebExceptionStatus.CacheEntryNotFound:
