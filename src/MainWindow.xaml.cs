@@ -382,8 +382,8 @@ namespace VelvoVo
                         WebClient client = new WebClient();
                         client.DownloadFileCompleted += new
                             AsyncCompletedEventHandler(Download_Ads_Completed);
-                        client.DownloadFileAsync(new Uri(info.banner), App.sWorkDir + "\\BMP\\Ads_" + cnt.ToString() + ".bmp");
-                        App.listURL.Add(App.sWorkDir + "\\BMP\\Ads_" + cnt.ToString() + ".bmp");
+                        // The file joins the slideshow when its download completes.
+                        client.DownloadFileAsync(new Uri(info.banner), App.sWorkDir + "\\BMP\\Ads_" + cnt.ToString() + ".bmp", App.sWorkDir + "\\BMP\\Ads_" + cnt.ToString() + ".bmp");
                         cnt += 1;
                     }
                     else
@@ -397,6 +397,11 @@ namespace VelvoVo
 
         private void Download_Ads_Completed(Object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            ((WebClient)sender).Dispose();
+            if (e.Error == null && !e.Cancelled)
+            {
+                App.listURL.Add((string)e.UserState);
+            }
             App.showImage = App.DefCount;
         }
 
