@@ -383,7 +383,8 @@ namespace VelvoVo
                         client.DownloadFileCompleted += new
                             AsyncCompletedEventHandler(Download_Ads_Completed);
                         // The file joins the slideshow when its download completes.
-                        client.DownloadFileAsync(new Uri(info.banner), App.sWorkDir + "\\BMP\\Ads_" + cnt.ToString() + ".bmp", App.sWorkDir + "\\BMP\\Ads_" + cnt.ToString() + ".bmp");
+                        string sAdsFile = App.sWorkDir + "\\BMP\\Ads_" + cnt.ToString() + ".bmp";
+                        client.DownloadFileAsync(new Uri(info.banner), sAdsFile, sAdsFile);
                         cnt += 1;
                     }
                     else
