@@ -7,20 +7,11 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Management;
 using Microsoft.Win32;
-using System.Net.NetworkInformation;
-using System.Security.Principal;
 using System.Windows.Media;
-using System.Windows.Controls;
 using System.Windows.Threading;
-using VelvoVo;
-using System.Windows.Interop;
 using System.Net;
 using msi.Toast.Client;
-using System.Threading;
-using System.Reflection.Emit;
 using System.Windows.Forms;
-using DVDRegister;
-using System.Windows.Media.Effects;
 
 namespace VelvoVo
 {

@@ -1,14 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Threading;
-using System.Windows.Interop;
-using System.Management;
-using Microsoft.Win32;
-using System.ComponentModel;
-using msi.Toast.Client;
-using System.Net.NetworkInformation;
-using System.Linq.Expressions;
 namespace VelvoVo
 {
     /// <summary>
