@@ -265,7 +265,7 @@ namespace VelvoVo
                 return;
             }
 
-            GetOSVerison();
+            GetOSVersion();
             if (iStartupError != ErrorCode.MSI_ERR_NOTHING)
             {
                 return;
@@ -290,8 +290,8 @@ namespace VelvoVo
             }
             else if (sManufacturer.IndexOf("MICRO", StringComparison.InvariantCultureIgnoreCase) >= 0)
             {
-                string str1 = _IniFile.IniReadValue("Motherboard", "Type8F");
-                if (str1.Equals("1"))
+                string sType8F = _IniFile.IniReadValue("Motherboard", "Type8F");
+                if (sType8F.Equals("1"))
                 {
                     bSupported = true;
                 }
@@ -352,19 +352,19 @@ namespace VelvoVo
 
                 // ReminderCount grows by one "1" per reminder shown. An empty value or exactly ten
                 // ones counts as a fresh start.
-                string str1 = _IniFile.IniReadValue("Boot", "ReminderCount");
-                if (str1 == "" || str1 == "1111111111")
+                string sReminderCount = _IniFile.IniReadValue("Boot", "ReminderCount");
+                if (sReminderCount == "" || sReminderCount == "1111111111")
                 {
-                    string str2 = Convert.ToString(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MSI\VelvoVo", "LiveUpdateInst", ""));
+                    string sLiveUpdateInst = Convert.ToString(Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\MSI\VelvoVo", "LiveUpdateInst", ""));
                     // With LiveUpdate installed, only a LiveUpdate launch with valid coordinates
                     // resets the counter and continues. Any other launch shows the toast and
                     // exits.
-                    if (str2 == "1")  // LiveUpdate.exe began launch first then launch VelvoVo.exe.
+                    if (sLiveUpdateInst == "1")  // LiveUpdate.exe began launch first then launch VelvoVo.exe.
                     {
                         if (bLiveMode)  // 檢查VelvoVo是否由LiveUpdate啟動
                         {
-                            str1 = "1";
-                            _IniFile.IniWriteValue("Boot", "ReminderCount", str1);
+                            sReminderCount = "1";
+                            _IniFile.IniWriteValue("Boot", "ReminderCount", sReminderCount);
                             return;
                         }
                         else
@@ -378,8 +378,8 @@ namespace VelvoVo
                     {
                         // On a first launch the counter resets to one and the toast is shown, and
                         // startup goes on to the main window.
-                        str1 = "1";
-                        _IniFile.IniWriteValue("Boot", "ReminderCount", str1);
+                        sReminderCount = "1";
+                        _IniFile.IniWriteValue("Boot", "ReminderCount", sReminderCount);
                         _Toast.Show(sAppStartupPath + "\\DVDSetup.ico", FindResource("ML_Go_Register").ToString());
                     }
                 }
@@ -387,8 +387,8 @@ namespace VelvoVo
                 {
                     // Every later launch adds a "1", shows the toast and exits without opening a
                     // window.
-                    str1 = str1 + "1";
-                    _IniFile.IniWriteValue("Boot", "ReminderCount", str1);
+                    sReminderCount = sReminderCount + "1";
+                    _IniFile.IniWriteValue("Boot", "ReminderCount", sReminderCount);
                     _Toast.Show(sAppStartupPath + "\\DVDSetup.ico", FindResource("ML_Go_Register").ToString());
                     System.Environment.Exit(0);
                 }
@@ -405,7 +405,7 @@ namespace VelvoVo
             }
         }
 
-        private void GetOSVerison()
+        private void GetOSVersion()
         {
             OSVERSIONINFOEX osVersionInfo = new OSVERSIONINFOEX();
             OperatingSystem os = Environment.OSVersion;
@@ -541,13 +541,13 @@ namespace VelvoVo
             ManagementObjectSearcher wmiSearcher = new ManagementObjectSearcher(wmiQuery);
             foreach (ManagementObject wmiMo in wmiSearcher.Get())
             {
-                string str1 = (string)wmiMo.Properties["Product"].Value;
-                if (str1.IndexOf("MS-", StringComparison.InvariantCulture) >= 0)
+                string sProduct = (string)wmiMo.Properties["Product"].Value;
+                if (sProduct.IndexOf("MS-", StringComparison.InvariantCulture) >= 0)
                 {
                     /// Get model name code
-                    str1 = str1.Substring(str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3, 4);
-                    str1 += "_" + (string)wmiMo.Properties["Version"].Value;
-                    sMBModel = str1;  // E.g. 1732_1.0
+                    sProduct = sProduct.Substring(sProduct.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3, 4);
+                    sProduct += "_" + (string)wmiMo.Properties["Version"].Value;
+                    sMBModel = sProduct;  // E.g. 1732_1.0
                 }
                 sManufacturer = (string)wmiMo.Properties["Manufacturer"].Value;
             }
@@ -557,12 +557,12 @@ namespace VelvoVo
                 ManagementObjectSearcher wmiSearcherSystem = new ManagementObjectSearcher(wmiQuerySystem);
                 foreach (ManagementObject wmiMo in wmiSearcherSystem.Get())
                 {
-                    string str1 = (string)wmiMo.Properties["Model"].Value;
+                    string sModel = (string)wmiMo.Properties["Model"].Value;
                     // Everything after "MS-" is kept. A model without the marker leaves
                     // sSystemModel empty.
-                    if (str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) >= 0)
+                    if (sModel.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
-                        sSystemModel = str1.Substring(str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3, str1.Length - (str1.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3));
+                        sSystemModel = sModel.Substring(sModel.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3, sModel.Length - (sModel.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3));
                     }
                 }
             }
