@@ -145,7 +145,7 @@ namespace VelvoVo
                 PostMessage((IntPtr)HWND_BROADCAST, WM_SHOWAPP, IntPtr.Zero, IntPtr.Zero);
                 Environment.Exit(0);
             }
-            catch (System.Threading.WaitHandleCannotBeOpenedException ex)
+            catch (System.Threading.WaitHandleCannotBeOpenedException)
             {
                 // Owning the mutex marks this process as the single running copy. It is kept in a
                 // field so it stays held for the process lifetime.
@@ -166,7 +166,7 @@ namespace VelvoVo
                     {
                         resourceDictionary.Source = new Uri(string.Format(@"Resources/Langs/{0}.xaml", usSystemDefaultLangID), UriKind.RelativeOrAbsolute);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         if (File.Exists(string.Format(@"{0}\Resources\Langs\{1}.xaml", sAppStartupPath, 1033)))
                         {
@@ -178,7 +178,7 @@ namespace VelvoVo
                             {
                                 resourceDictionary.Source = new Uri(@"Resources/Langs/1033.xaml", UriKind.RelativeOrAbsolute);
                             }
-                            catch (Exception ex2)
+                            catch (Exception)
                             {
                                 iStartupError = ErrorCode.MSI_ERR_LANG_NOT_FIND;
                                 return;
@@ -207,7 +207,7 @@ namespace VelvoVo
                         resourceDictionary_ImgSize.Source = new Uri(@"Resources/Image/2160p.xaml", UriKind.RelativeOrAbsolute);
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     iStartupError = ErrorCode.MSI_ERR_RESOURCE_NOT_FIND;
                     return;
@@ -233,7 +233,7 @@ namespace VelvoVo
                     {
                         resourceDictionary_Language.Source = new Uri(string.Format(@"Resources/Langs/{0}.xaml", usSystemDefaultLangID), UriKind.RelativeOrAbsolute);
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         if (File.Exists(string.Format(@"{0}\Resources\Langs\{1}.xaml", sAppStartupPath, 1033)))
                         {
@@ -243,9 +243,9 @@ namespace VelvoVo
                         {
                             try
                             {
-                                resourceDictionary_Language.Source = new Uri(string.Format(@"Resources/Langs/1033.xaml", new object[0]), UriKind.RelativeOrAbsolute);
+                                resourceDictionary_Language.Source = new Uri(@"Resources/Langs/1033.xaml", UriKind.RelativeOrAbsolute);
                             }
-                            catch (Exception ex2)
+                            catch (Exception)
                             {
                             }
                         }
@@ -544,7 +544,7 @@ namespace VelvoVo
                 string sProduct = (string)wmiMo.Properties["Product"].Value;
                 if (sProduct.IndexOf("MS-", StringComparison.InvariantCulture) >= 0)
                 {
-                    /// Get model name code
+                    // Get model name code
                     sProduct = sProduct.Substring(sProduct.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3, 4);
                     sProduct += "_" + (string)wmiMo.Properties["Version"].Value;
                     sMBModel = sProduct;  // E.g. 1732_1.0
