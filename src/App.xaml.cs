@@ -113,8 +113,8 @@ namespace VelvoVo
         public static WebObject _WebObject = null;
         public static msi.Toast.Client.msiToastClient _Toast = null;
         private static string sManufacturer = "", sMBModel = "", sSystemModel = "";
-        public static int iPrimaryScreenWidth = System.Drawing.Rectangle.FromLTRB(0, 0, Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height).Width;
-        public static int iPrimaryScreenWorkingAreaHeight = System.Drawing.Rectangle.FromLTRB(0, 0, Screen.PrimaryScreen.WorkingArea.Width, Screen.PrimaryScreen.WorkingArea.Height).Height;
+        public static int iPrimaryScreenWidth = Screen.PrimaryScreen.Bounds.Width;
+        public static int iPrimaryScreenWorkingAreaHeight = Screen.PrimaryScreen.WorkingArea.Height;
         public static double dDPI = 1;
         public static double dScaling = 1;
 
@@ -562,7 +562,7 @@ namespace VelvoVo
                     // sSystemModel empty.
                     if (sModel.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
-                        sSystemModel = sModel.Substring(sModel.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3, sModel.Length - (sModel.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3));
+                        sSystemModel = sModel.Substring(sModel.IndexOf("MS-", StringComparison.InvariantCultureIgnoreCase) + 3);
                     }
                 }
             }
@@ -578,8 +578,7 @@ namespace VelvoVo
             PresentationSource source = PresentationSource.FromVisual(visual);
             // M11 is the device-pixel factor for X, e.g. 1.5 at 144 DPI.
             dDPI = source.CompositionTarget.TransformToDevice.M11;
-            System.Drawing.Rectangle workingRectangle = Screen.PrimaryScreen.Bounds;
-            if (workingRectangle.Width <= 1920)
+            if (Screen.PrimaryScreen.Bounds.Width <= 1920)
             {
                 // Both widths come from the same primary bounds, so the ratio is 1 and the result
                 // is always 1920/3840 = 0.5, the same value as the other branch.
