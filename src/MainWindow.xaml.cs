@@ -22,7 +22,7 @@ namespace VelvoVo
         {
             InitializeComponent();
             this.Title = App.sAppTitleName;
-            if (App.iStartupError == 0)
+            if (App.iStartupError == App.ErrorCode.MSI_ERR_NOTHING)
             {
                 SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
                 App._DVDRegisterObj = new DVDRegister.DVDRegisterObj();
@@ -195,7 +195,7 @@ namespace VelvoVo
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             DisplayChangeUpdateUISize();
-            if (App.iStartupError != 0)
+            if (App.iStartupError != App.ErrorCode.MSI_ERR_NOTHING)
             {
                 Close();
                 Environment.Exit(0);
