@@ -27,8 +27,7 @@ namespace VelvoVo
                 SystemEvents.DisplaySettingsChanged += new EventHandler(SystemEvents_DisplaySettingsChanged);
                 App._DVDRegisterObj = new DVDRegister.DVDRegisterObj();
 
-                RegistryKey RegRoot = Registry.LocalMachine;
-                RegistryKey RegKey = RegRoot.OpenSubKey("SOFTWARE\\PELRAVEL\\VelvoVo");
+                RegistryKey RegKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\PELRAVEL\\VelvoVo");
                 App.sWorkDir = RegKey.GetValue("WorkDir").ToString();
 
                 if (App.bLiveMode)
@@ -67,8 +66,7 @@ namespace VelvoVo
                         string SNumber = App._DVDRegisterObj.SerialNumber;
                         if (!String.IsNullOrEmpty(SNumber) && !lightup.Contains(SNumber))
                         {
-                            DateTime testDate = DateTime.Now;
-                            string date = testDate.ToString("yyyy-MM-dd");
+                            string date = DateTime.Now.ToString("yyyy-MM-dd");
                             App._WebObject = new WebObject();
                             App._WebObject.sStaticURL = ("https://register.vendor.example/ap_register/mb/" + SNumber + "?b=" + date + "&s=Liveupdate");
                             App._WebObject.WebClientRequest("");
@@ -85,8 +83,7 @@ namespace VelvoVo
                             {
                                 if (!lightup.Contains(VGAList[i]))
                                 {
-                                    DateTime testDate = DateTime.Now;
-                                    string date = testDate.ToString("yyyy-MM-dd");
+                                    string date = DateTime.Now.ToString("yyyy-MM-dd");
                                     App._WebObject = new WebObject();
                                     App._WebObject.sStaticURL = ("https://register.vendor.example/ap_register/vga/" + VGAList[i] + "?b=" + date + "&s=Liveupdate");
                                     App._WebObject.WebClientRequest("");
@@ -147,8 +144,7 @@ namespace VelvoVo
                             string SNumber = App._DVDRegisterObj.SerialNumber;
                             if (!String.IsNullOrEmpty(SNumber) && !lightup.Contains(SNumber))
                             {
-                                DateTime testDate = DateTime.Now;
-                                string date = testDate.ToString("yyyy-MM-dd");
+                                string date = DateTime.Now.ToString("yyyy-MM-dd");
                                 App._WebObject = new WebObject();
                                 App._WebObject.sStaticURL = ("https://register.vendor.example/ap_register/mb/" + SNumber + "?b=" + date + "&s=Liveupdate");
                                 App._WebObject.WebClientRequest("");
@@ -165,8 +161,7 @@ namespace VelvoVo
                                 {
                                     if (!lightup.Contains(VGAList[i]))
                                     {
-                                        DateTime testDate = DateTime.Now;
-                                        string date = testDate.ToString("yyyy-MM-dd");
+                                        string date = DateTime.Now.ToString("yyyy-MM-dd");
                                         App._WebObject = new WebObject();
                                         App._WebObject.sStaticURL = ("https://register.vendor.example/ap_register/vga/" + VGAList[i] + "?b=" + date + "&s=Liveupdate");
                                         App._WebObject.WebClientRequest("");
@@ -308,7 +303,7 @@ namespace VelvoVo
         // Asserting Button_Apply_Click
         private void Button_Apply_Click(object sender, RoutedEventArgs e)
         {
-            if (RadioButton_Go_Register.IsChecked == true && RadioButton_Go_Register.IsChecked != null)
+            if (RadioButton_Go_Register.IsChecked == true)
             {
                 if (App._DVDRegisterObj.IsGoogleChrome)
                 {
@@ -356,7 +351,7 @@ namespace VelvoVo
                     }
                 }
             }
-            else if (RadioButton_Never_Reminder.IsChecked == true && RadioButton_Never_Reminder.IsChecked != null)
+            else if (RadioButton_Never_Reminder.IsChecked == true)
             {
                 App._DVDRegisterObj.UninstallDVDRegister();
                 Close();
