@@ -11,7 +11,7 @@ namespace VelvoVo
         /// Closing before the bar reaches 100 cancels the pending download and ends the whole
         /// process, not just this window. A finished download lets the window close normally.
         /// </summary>
-        private void Window4_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void Window_Download_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (_progressbar.Value != 100)
             {
@@ -24,7 +24,7 @@ namespace VelvoVo
             InitializeComponent();
             // The handler is attached after InitializeComponent so the named progress bar already
             // exists when Closing fires.
-            Closing += new System.ComponentModel.CancelEventHandler(Window4_Closing);
+            Closing += new System.ComponentModel.CancelEventHandler(Window_Download_Closing);
         }
     }
 }
