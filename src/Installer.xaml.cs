@@ -40,7 +40,7 @@ namespace VelvoVo
 
         private void Button_Install_Click(object sender, RoutedEventArgs e)
         {
-            Button_Install.Content = (string)this.FindResource("ML_Waiting");
+            Button_Install.Content = this.FindResource("ML_Waiting");
             Button_Install.IsEnabled = false;
             
             if (App._DVDRegisterObj.InstallGoogleChrome())

@@ -149,8 +149,7 @@ namespace VelvoVo
         {
             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
             MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(jsonString));
-            T obj = (T)ser.ReadObject(stream);
-            return obj;
+            return (T)ser.ReadObject(stream);
         }
    }
 }
