@@ -134,11 +134,11 @@ namespace DVDRegister
                 // The library fills the value by reference. 1 maps to Show, 2 to Wait, and any
                 // other value, including the untouched 0, maps to Hide.
                 DVDRegCheckShowWindow(ref uiShowWindowType);
-                if (uiShowWindowType == 1)
+                if (uiShowWindowType == (uint)ShowType.Show)
                 {
                     _IsShowWindow = ShowType.Show;  // Network is available.
                 }
-                else if (uiShowWindowType == 2)
+                else if (uiShowWindowType == (uint)ShowType.Wait)
                 {
                     _IsShowWindow = ShowType.Wait;  // Website is unknown instant.
                 }
